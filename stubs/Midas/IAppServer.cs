@@ -1,0 +1,18 @@
+// Stand-in for the Midas data-provider interface IAppServer of the desktop program's type library,
+// which no registry serves: the seven members that the program's data sets call, as KNmAntig
+// implements them.
+using System;
+
+namespace Midas
+{
+    public interface IAppServer
+    {
+        Object AS_ApplyUpdates(string ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref Object OwnerData);
+        Object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref Object Params, ref Object OwnerData);
+        Object AS_DataRequest(string ProviderName, Object Data);
+        Object AS_GetProviderNames();
+        Object AS_GetParams(string ProviderName, ref Object OwnerData);
+        Object AS_RowRequest(string ProviderName, Object Row, int RequestType, ref Object OwnerData);
+        void AS_Execute(string ProviderName, string CommandText, ref Object Params, ref Object OwnerData);
+    }
+}
