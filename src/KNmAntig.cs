@@ -325,18 +325,17 @@ namespace KNmAntigBD
             }
             catch (System.ServiceModel.CommunicationException Ex)
             {
-                // Connection failures and timeouts come back as return code 0 with the error text,
-                // not as an exception. InicializaServer only treats 1 as failure, so a login that
-                // could not reach the server still counts as success there.
+                // Connection failures and timeouts come back as return code 1 with the error text,
+                // not as an exception, so InicializaServer treats them as a failed login.
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException Ex)
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception Ex)
             {
