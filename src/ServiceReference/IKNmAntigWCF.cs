@@ -28,6 +28,7 @@ namespace KNmAntigBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [System.ServiceModel.OperationContractAttribute(Action = "http://kactus/IKNmAntigWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmAntigWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [System.ServiceModel.OperationContractAttribute(Action = "http://kactus/IKNmAntigWCF/AS_GetParams", ReplyAction = "http://kactus/IKNmAntigWCF/AS_GetParamsResponse")]
