@@ -134,7 +134,13 @@ namespace KNmAntigServer
         static DataContractSerializer Serializer(Type type, string name) =>
             new DataContractSerializer(type.IsByRef ? type.GetElementType() : type, name, Namespace, new[] { typeof(object[]) });
 
-        static string Format(object value) => value is object[] items ? "[" + string.Join(", ", items.Select(Format)) + "]" : $"{value}";
+        static string Format(object value) => value switch
+        {
+            object[] items => "[" + string.Join(", ", items.Select(Format)) + "]",
+            string text => "\"" + text + "\"",
+            null => "null",
+            _ => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture),
+        };
 
         static int ReadByte(Stream stream) => stream.ReadByte() is int b and >= 0 ? b : throw new IOException("closed");
 
