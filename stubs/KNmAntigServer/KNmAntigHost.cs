@@ -2,6 +2,7 @@
 // SecurityMode.None, one session (and one KNmAntigService) per connection, dispatched by Action
 // over the contract IKNmAntigWCF.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,7 +21,8 @@ namespace KNmAntigServer
     {
         const string Soap12 = "http://www.w3.org/2003/05/soap-envelope";
         static readonly string Namespace = typeof(IKNmAntigWCF).GetCustomAttribute<ServiceContractAttribute>().Namespace;
-        static readonly MethodInfo[] Operations = typeof(IKNmAntigWCF).GetMethods();
+        static readonly Dictionary<string, MethodInfo> Operations =
+            typeof(IKNmAntigWCF).GetMethods().ToDictionary(m => m.GetCustomAttribute<OperationContractAttribute>().Action);
         readonly TcpListener listener;
         readonly string user, password, database;
         readonly TimeSpan idle;
@@ -95,7 +97,7 @@ namespace KNmAntigServer
 
         Message Dispatch(KNmAntigService service, Message request)
         {
-            var operation = Operations.First(m => m.GetCustomAttribute<OperationContractAttribute>().Action == request.Headers.Action);
+            var operation = Operations[request.Headers.Action];
             var parameters = operation.GetParameters();
             var args = new object[parameters.Length];
             var body = request.GetReaderAtBodyContents();
