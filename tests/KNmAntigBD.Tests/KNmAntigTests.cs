@@ -46,10 +46,10 @@ public class KNmAntigTests : IDisposable
         return client;
     }
 
-    object[] Records(string provider, int count = -1)
+    object[] Records(string provider)
     {
         object parameters = DBNull.Value;
-        return (object[])client.AS_GetRecords(provider, count, out _, 0, "", ref parameters, ref owner);
+        return (object[])client.AS_GetRecords(provider, -1, out _, 0, "", ref parameters, ref owner);
     }
 
     [Fact]
