@@ -41,7 +41,11 @@ namespace KNmAntigBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // The previous channel is aborted before it is replaced, so that its connection is released.
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<KNmAntigBD.ServiceReference.IKNmAntigWCF>(valueA, valueB).Channel;
         }
 
@@ -578,7 +582,15 @@ namespace KNmAntigBD
                 }
                 else
                 {
-                    ((System.ServiceModel.IClientChannel)com).Close();
+                    try
+                    {
+                        ((System.ServiceModel.IClientChannel)com).Close();
+                    }
+                    catch (System.Exception Ex)
+                    {
+                        // Close throws when the server can't be reached; Abort still releases the channel.
+                        ((System.ServiceModel.IClientChannel)com).Abort();
+                    }
                 }
             }
         }
