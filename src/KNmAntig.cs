@@ -101,7 +101,7 @@ namespace KNmAntigBD
 
         public Object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref Object Params, ref Object OwnerData)
         {
-            if (string.ReferenceEquals(CommandText, null))
+            if (CommandText == null)
             {
                 CommandText = "";
             }
