@@ -353,7 +353,7 @@ namespace KNmAntigBD
         {
             object[] p_aDataIN;
             // DBNull input is sent as a one-element array holding "".
-            if ((pDataIN is System.DBNull))
+            if (pDataIN is System.DBNull)
             {
                 p_aDataIN = new object[1];
                 p_aDataIN[0] = "";
