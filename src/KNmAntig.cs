@@ -476,8 +476,7 @@ namespace KNmAntigBD
             try
             {
                 object[] p_aDataIN = (object[])pDataIN;
-                int pDataOUT = this.com.GenerarRMT(p_aDataIN);
-                return pDataOUT;
+                return this.com.GenerarRMT(p_aDataIN);
             }
             catch (System.ServiceModel.FaultException Ex)
             {
